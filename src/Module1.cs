@@ -29,9 +29,9 @@ namespace T2CSV
                 var contextD3 = "D3";
                 var contextD4 = "D4";
                 var contextD5 = "D5";
-                // The trailing backslash matters, because file paths below are built by plain
+                // The trailing separator matters, because file paths below are built by plain
                 // concatenation: filepath + name.
-                string filepath = "C:\\T2CSV\\";
+                string filepath = "C:\\T2CSV" + Path.DirectorySeparatorChar;
                 try
                 {
                     if (!Directory.Exists(filepath))
@@ -407,7 +407,7 @@ namespace T2CSV
                         // input is stored as is.
                         if (!string.IsNullOrEmpty(filepath) && !filepath.EndsWith("\\") && !filepath.EndsWith("/"))
                         {
-                            filepath = filepath + "\\";
+                            filepath = filepath + Path.DirectorySeparatorChar;
                         }
                         Console.WriteLine("New path - " + filepath);
                         Console.WriteLine();
