@@ -61,7 +61,7 @@ namespace T2CSV
                 var MBtagtag = "<xs:element_name=\"t_tag\" type=\"xs:string\">";
 
                 var VBuuid = "<t_tags_uuid>";
-                var VB_LIBELEMENT_tags_uuid = "<xs:element_name=\"t_uuid\" type=\"xs:string\">";
+                var VB_LIBELEMENT_tags_uuid = "<xs:element_name=\"t_tags_uuid\" type=\"xs:string\">";
 
                 const string commentHeader = "<!--";
                 const string commentFooter = "-->";
@@ -277,8 +277,7 @@ namespace T2CSV
 
                                 }
 
-                                // This uses the same pattern as the record's own uuid element, so
-                                // every t_uuid element in the file yields a library row.
+                                // Every t_tags_uuid element in the file yields a library row.
                                 tagLength = Strings.Len(VB_LIBELEMENT_tags_uuid);
                                 tempvbTags = "";
                                 hold = 0;

@@ -49,6 +49,28 @@ namespace T2CSV.Tests
         }
 
         [Fact]
+        public void ConvertSchemaLayoutFile()
+        {
+            var folder = Folder(("s.t", "<xs:schema>\n"
+                + "<xs:element_name=\"t_created\" type=\"xs:dateTime\">2024-03-01</xs:element>\n"
+                + "<xs:element_name=\"t_modified\" type=\"xs:dateTime\">2024-03-02</xs:element>\n"
+                + "<xs:element_name=\"t_uuid\" type=\"xs:string\">s-2</xs:element>\n"
+                + "<xs:element_name=\"t_name\" type=\"xs:string\">Schema one</xs:element>\n"
+                + "<xs:element_name=\"t_id_assigned\" type=\"xs:string\">id3</xs:element>\n"
+                + "<xs:element_name=\"t_data\" type=\"xs:string\">d3</xs:element>\n"
+                + "<xs:element_name=\"t_tag\" type=\"xs:string\">green</xs:element>\n"
+                + "<xs:element_name=\"t_tags_uuid\" type=\"xs:string\">lib-7</xs:element>\n"
+                + "<xs:element_name=\"t_tags_uuid\" type=\"xs:string\">lib-8</xs:element>\n</xs:schema>\n"));
+
+            terminal.Run("2", folder + Enter, " ", "1", "y", " ", "5");
+
+            AssertTable(Rows(folder, "_maintable.csv"), "t_created,t_modified,t_uuid,t_name,t_id_assigned,t_data",
+                "2024-03-01,2024-03-02,s-2,Schema one,id3,d3");
+            AssertTable(Rows(folder, "_tagtable.csv"), "t_uuid, t_tag", "s-2,green");
+            AssertTable(Rows(folder, "_libtable.csv"), "t_uuid, t_tags_uuid", "s-2,lib-7", "s-2,lib-8");
+        }
+
+        [Fact]
         public void ConvertAnsweredNoWritesNothing()
         {
             var folder = Folder(("a.t", "<t_uuid>u-1</t_uuid>\n"));
