@@ -16,7 +16,7 @@ namespace T2CSV
         {
             // Declared outside both loops, so its value carries over between elements and files.
             // When an opening tag is missing, the caught exception leaves the previous value in
-            // place.
+            // place, and that element's value is taken as empty.
             int hold = default;
             // Each pass of the outer loop resets the folder to the default and re-creates all the
             // patterns. This happens when option 1 finds no .t files.
@@ -165,8 +165,7 @@ namespace T2CSV
                         // Iterate through files
                         foreach (var filename in t_files)
                         {
-                            // This is one main-table row per file; bit must start empty so the
-                            // first value is not preceded by a comma.
+                            // This is one main-table row per file.
                             bit = "";
                             string t_file = filename.Name;
                             string sourceData = File.ReadAllText(filepath + t_file);
@@ -218,7 +217,7 @@ namespace T2CSV
                                     {
                                         // A missing element makes startIndex -1, and IndexOf then
                                         // throws ArgumentOutOfRangeException. The message is
-                                        // printed and processing continues with the old hold.
+                                        // printed and the field is left empty.
                                         hold = sourceData.IndexOf("</xs:element>", startIndex);
                                     }
                                     catch (ArgumentOutOfRangeException ex)
@@ -232,7 +231,7 @@ namespace T2CSV
                                     firstchar = startIndex + tagLength;
                                     distFromStart = hold - firstchar;
 
-                                    var strVal = sourceData.Substring(firstchar, distFromStart);
+                                    var strVal = startIndex == -1 ? "" : sourceData.Substring(firstchar, distFromStart);
 
                               // The uuid is captured so every tag and library row of this file can
                               // be keyed to it. It must be read before the tag loops below.
@@ -246,7 +245,7 @@ namespace T2CSV
                                     {
                                         strVal = "\"" + strVal + "\"";
                                     }
-                                    if (Strings.Len(bit) == 0)
+                                    if (string.Compare((string)(x1), MBcolElementsOld[0]) == 0)
                                     {
                                         bit = strVal;
                                     }
@@ -312,7 +311,7 @@ namespace T2CSV
                                     try
                                     {
                                         // Same catch rule as the schema branch: a missing opening
-                                        // tag gives -1 here.
+                                        // tag gives -1 here, and the field is left empty.
                                         hold = sourceData.IndexOf(balancedTag, startIndex);
                                     }
                                     catch (ArgumentOutOfRangeException ex)
@@ -323,7 +322,7 @@ namespace T2CSV
                                     firstchar = startIndex + tagLength;
                                     distFromStart = hold - firstchar;
 
-                                    var strVal = sourceData.Substring(firstchar, distFromStart);
+                                    var strVal = startIndex == -1 ? "" : sourceData.Substring(firstchar, distFromStart);
 
                                     if ((string.Compare((string)phrase, "<t_uuid>") == 0))
                                     {
@@ -333,7 +332,7 @@ namespace T2CSV
                                     {
                                         strVal = "\"" + strVal + "\"";
                                     }
-                                    if (Strings.Len(bit) == 0)
+                                    if (string.Compare((string)phrase, MBtagsAndColNames[0]) == 0)
                                     {
                                         bit = strVal;
                                     }
@@ -398,12 +397,11 @@ namespace T2CSV
                         Console.WriteLine("Type in new directory path (enter x to cancel)");
                         Console.WriteLine();
                         var et = Console.ReadLine();
-                        // Only a lowercase "x" cancels; the existing path is kept.
-                        if (string.Compare((string)(et), "x") == 0)
+                        // A lowercase "x" or an empty entry cancels; the existing path is kept.
+                        if (string.Compare((string)(et), "x") == 0 || string.IsNullOrEmpty(et))
                             continue;
                         filepath = et;
-                        // A separator is added so "filepath + file name" forms a valid path. Empty
-                        // input is stored as is.
+                        // A separator is added so "filepath + file name" forms a valid path.
                         if (!string.IsNullOrEmpty(filepath) && !filepath.EndsWith("\\") && !filepath.EndsWith("/"))
                         {
                             filepath = filepath + Path.DirectorySeparatorChar;

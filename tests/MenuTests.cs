@@ -96,15 +96,34 @@ namespace T2CSV.Tests
         }
 
         [Fact]
-        public void SetFilepathAddsTheSeparatorAndXCancels()
+        public void SetFilepathAddsTheSeparatorAndXOrEmptyCancels()
         {
             var folder = Folder(("a.t", "<t_uuid>u-1</t_uuid>\n"));
 
-            terminal.Run("2", folder + Enter, " ", "2", "x" + Enter, "1", "n", "5");
+            terminal.Run("2", folder + Enter, " ", "2", "x" + Enter, "2", Enter, "2", "x" + Enter, "1", "n", "5");
 
             Assert.Contains("New path - " + folder + Sep, terminal.Output);
-            Assert.Contains("Current path - " + folder + Sep, terminal.Output);
+            Assert.Equal(3, terminal.Output.Split("Current path - " + folder + Sep + "\r\n").Length - 1);
             Assert.Contains("Filename: a.t", terminal.Output);
+            Assert.Equal(255, terminal.ExitCode);
+        }
+
+        [Fact]
+        public void ConvertIgnoresMissingElements()
+        {
+            var folder = Folder(
+                ("a.t", "<t_modified>2024-01-02</t_modified>\n<t_uuid>u-1</t_uuid>\n<t_name>One</t_name>\n<t_id_assigned>id1</t_id_assigned>\n<t_data>d1</t_data>\n"),
+                ("b.t", "<t_created>2024-02-01</t_created>\n<t_uuid>u-2</t_uuid>\n<t_name>Two</t_name>\n<t_id_assigned>id2</t_id_assigned>\n<t_data>d2</t_data>\n"),
+                ("c.t", "<xs:schema>\n<xs:element_name=\"t_uuid\" type=\"xs:string\">s-3</xs:element>\n</xs:schema>\n"));
+
+            terminal.Run("2", folder + Enter, " ", "1", "y", " ", "5");
+
+            Assert.Contains("Element ignored", terminal.Output);
+            Assert.Contains("Done!", terminal.Output);
+            AssertTable(Rows(folder, "_maintable.csv"), "t_created,t_modified,t_uuid,t_name,t_id_assigned,t_data",
+                ",2024-01-02,u-1,One,id1,d1",
+                "2024-02-01,,u-2,Two,id2,d2",
+                ",,s-3,,,");
         }
 
         [Fact]
