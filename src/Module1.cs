@@ -197,9 +197,8 @@ namespace T2CSV
                                 endOfComment = searchDistance + Strings.Len(commentFooter);
                             }
                             // Only text after the last comment is missing at this point. If
-                            // nothing was gathered before the comments, sourceData is left
-                            // unchanged.
-                            if (!unclosedComment && (Strings.Len(newtempData) > 0))
+                            // no comment was found, sourceData is left unchanged.
+                            if (!unclosedComment && (endOfComment > 0))
                             {
                                 newtempData = newtempData + sourceData.Substring(endOfComment, Strings.Len(sourceData) - endOfComment);
                                 sourceData = newtempData;

@@ -36,7 +36,7 @@ namespace T2CSV.Tests
         {
             var folder = Folder(
                 ("a.t", "<t_created>2024-01-01</t_created>\n<t_modified>2024-01-02</t_modified>\n<!-- <t_name>hidden</t_name> -->\n<t_uuid>u-1</t_uuid>\n<t_name>Alpha, Beta</t_name>\n<t_id_assigned>id1</t_id_assigned>\n<t_data>d1</t_data>\n<t_tag>red</t_tag><t_tag>blue</t_tag>\n<t_tags_uuid>lib-1</t_tags_uuid>\n"),
-                ("b.t", "<t_created>2024-02-01</t_created>\n<t_modified>2024-02-02</t_modified>\n<t_uuid>u-2</t_uuid>\n<t_name>Gamma</t_name>\n<t_id_assigned>id2</t_id_assigned>\n<t_data>d2</t_data>\n"));
+                ("b.t", "<!-- <t_name>first</t_name> --><t_created>2024-02-01</t_created>\n<t_modified>2024-02-02</t_modified>\n<t_uuid>u-2</t_uuid>\n<t_name>Gamma</t_name>\n<t_id_assigned>id2</t_id_assigned>\n<t_data>d2</t_data>\n"));
 
             terminal.Run("2", folder + Enter, " ", "1", "y", " ", "5");
 
@@ -114,7 +114,7 @@ namespace T2CSV.Tests
             var folder = Folder(
                 ("a.t", "<t_modified>2024-01-02</t_modified>\n<t_uuid>u-1</t_uuid>\n<t_name>One</t_name>\n<t_id_assigned>id1</t_id_assigned>\n<t_data>d1</t_data>\n"),
                 ("b.t", "<t_created>2024-02-01</t_created>\n<t_uuid>u-2</t_uuid>\n<t_name>Two</t_name>\n<t_id_assigned>id2</t_id_assigned>\n<t_data>d2</t_data>\n"),
-                ("c.t", "<xs:schema>\n<xs:element_name=\"t_uuid\" type=\"xs:string\">s-3</xs:element>\n</xs:schema>\n"));
+                ("c.t", "<xs:schema>\n<xs:element_name=\"t_uuid\" type=\"xs:string\">s-3</xs:element>\n</xs:schema>\n<!-- unclosed"));
 
             terminal.Run("2", folder + Enter, " ", "1", "y", " ", "5");
 
