@@ -5,12 +5,14 @@ using Xunit;
 
 namespace T2CSV.Tests
 {
-    public class MenuTests
+    public class MenuTests : IDisposable
     {
         const string Enter = "\r";
         static readonly string Sep = Path.DirectorySeparatorChar.ToString();
 
         readonly Terminal terminal = new Terminal();
+
+        public void Dispose() => Directory.Delete(terminal.WorkDir, true);
 
         /// <summary>Makes a folder of .t files under the run's working folder and returns its path, typed without a separator.</summary>
         string Folder(params (string Name, string Text)[] files)
@@ -22,7 +24,7 @@ namespace T2CSV.Tests
             return folder;
         }
 
-        string[] Rows(string folder, string table) => File.ReadAllText(Path.Combine(folder, table)).Split("\r\n");
+        static string[] Rows(string folder, string table) => File.ReadAllText(Path.Combine(folder, table)).Split("\r\n");
 
         static void AssertTable(string[] rows, string header, params string[] expected)
         {

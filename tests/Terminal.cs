@@ -27,15 +27,15 @@ namespace T2CSV.Tests
             };
             using var process = Process.Start(start)!;
             var output = process.StandardOutput.ReadToEndAsync();
-            Thread.Sleep(1500);
             foreach (var key in keys)
             {
                 process.StandardInput.Write(key);
                 process.StandardInput.Flush();
-                Thread.Sleep(400);
+                Thread.Sleep(100);
             }
             if (!process.WaitForExit(20000))
                 process.Kill(true);
+            process.WaitForExit();
             Output = output.Result;
             ExitCode = process.ExitCode;
         }
