@@ -401,7 +401,7 @@ namespace T2CSV
                             continue;
                         filepath = et;
                         // A separator is added so "filepath + file name" forms a valid path.
-                        if (!string.IsNullOrEmpty(filepath) && !filepath.EndsWith("\\") && !filepath.EndsWith("/"))
+                        if (!filepath.EndsWith("\\") && !filepath.EndsWith("/"))
                         {
                             filepath = filepath + Path.DirectorySeparatorChar;
                         }
