@@ -46,7 +46,7 @@ namespace T2CSV
                     Console.ReadKey();
                     // This relative placeholder lets the menu still open. The inner loop will try
                     // to create it as a folder under the working directory.
-                    filepath = "unspecified";
+                    filepath = "unspecified" + Path.DirectorySeparatorChar;
                 }
 
                 // The order here must match the _maintable.csv header written later, because each
