@@ -238,11 +238,11 @@ namespace T2CSV
                                     {
                                         theuuid = strVal;
                                     }
-                                    // A value containing a comma is wrapped in quotes so it stays
-                                    // one CSV field.
+                                    // A value containing a comma is wrapped in quotes, its own
+                                    // quotes doubled, so it stays one CSV field.
                                     if (strVal.IndexOf(",") != -1)
                                     {
-                                        strVal = "\"" + strVal + "\"";
+                                        strVal = "\"" + strVal.Replace("\"", "\"\"") + "\"";
                                     }
                                     if (string.Compare((string)(x1), MBcolElementsOld[0]) == 0)
                                     {
@@ -268,7 +268,7 @@ namespace T2CSV
                                     var strVal = sourceData.Substring(firstchar, distFromStart);
                                     if (strVal.IndexOf(",") != -1)
                                     {
-                                        strVal = "\"" + strVal + "\"";
+                                        strVal = "\"" + strVal.Replace("\"", "\"\"") + "\"";
                                     }
                                     // Rows are built up in memory and written once per file.
                                     tempmbTags = tempmbTags + theuuid + "," + strVal + "\r\n";
@@ -288,7 +288,7 @@ namespace T2CSV
                                     var strVal = sourceData.Substring(firstchar, distFromStart);
                                     if (strVal.IndexOf(",") != -1)
                                     {
-                                        strVal = "\"" + strVal + "\"";
+                                        strVal = "\"" + strVal.Replace("\"", "\"\"") + "\"";
                                     }
                                     tempvbTags = tempvbTags + theuuid + "," + strVal + "\r\n";
                                 }
@@ -329,7 +329,7 @@ namespace T2CSV
                                     }
                                     if (strVal.IndexOf(",") != -1)
                                     {
-                                        strVal = "\"" + strVal + "\"";
+                                        strVal = "\"" + strVal.Replace("\"", "\"\"") + "\"";
                                     }
                                     if (string.Compare((string)phrase, MBtagsAndColNames[0]) == 0)
                                     {
@@ -354,7 +354,7 @@ namespace T2CSV
                                     var strVal = sourceData.Substring(firstchar, distFromStart);
                                     if (strVal.IndexOf(",") != -1)
                                     {
-                                        strVal = "\"" + strVal + "\"";
+                                        strVal = "\"" + strVal.Replace("\"", "\"\"") + "\"";
                                     }
                                     tempmbTags = tempmbTags + theuuid + "," + strVal + "\r\n";
 
@@ -372,7 +372,7 @@ namespace T2CSV
                                     var strVal = sourceData.Substring(firstchar, distFromStart);
                                     if (strVal.IndexOf(",") != -1)
                                     {
-                                        strVal = "\"" + strVal + "\"";
+                                        strVal = "\"" + strVal.Replace("\"", "\"\"") + "\"";
                                     }
                                     tempvbTags = tempvbTags + theuuid + "," + strVal + "\r\n";
                                 }
