@@ -230,7 +230,7 @@ namespace T2CSV
                                     firstchar = startIndex + tagLength;
                                     distFromStart = hold - firstchar;
 
-                                    var strVal = startIndex == -1 ? "" : sourceData.Substring(firstchar, distFromStart);
+                                    var strVal = startIndex == -1 || hold == -1 ? "" : sourceData.Substring(firstchar, distFromStart);
 
                               // The uuid is captured so every tag and library row of this file can
                               // be keyed to it. It must be read before the tag loops below.
@@ -258,11 +258,13 @@ namespace T2CSV
                                 hold = 0;
                                 // Each match moves hold to that element's closing tag, so the next
                                 // search starts past it. The loop ends once no further opening tag
-                                // follows.
+                                // follows, or at one whose closing tag is missing.
                                 while (!(sourceData.IndexOf(MBtagtag, hold) == -1))
                                 {
                                     startIndex = sourceData.IndexOf(MBtagtag, hold);
                                     hold = sourceData.IndexOf("</xs:element>", startIndex);
+                                    if (hold == -1)
+                                        break;
                                     firstchar = startIndex + tagLength;
                                     distFromStart = hold - firstchar;
                                     var strVal = sourceData.Substring(firstchar, distFromStart);
@@ -283,6 +285,8 @@ namespace T2CSV
                                 {
                                     startIndex = sourceData.IndexOf(VB_LIBELEMENT_tags_uuid, hold);
                                     hold = sourceData.IndexOf("</xs:element>", startIndex);
+                                    if (hold == -1)
+                                        break;
                                     firstchar = startIndex + tagLength;
                                     distFromStart = hold - firstchar;
                                     var strVal = sourceData.Substring(firstchar, distFromStart);
@@ -321,7 +325,7 @@ namespace T2CSV
                                     firstchar = startIndex + tagLength;
                                     distFromStart = hold - firstchar;
 
-                                    var strVal = startIndex == -1 ? "" : sourceData.Substring(firstchar, distFromStart);
+                                    var strVal = startIndex == -1 || hold == -1 ? "" : sourceData.Substring(firstchar, distFromStart);
 
                                     if ((string.Compare((string)phrase, "<t_uuid>") == 0))
                                     {
@@ -349,6 +353,8 @@ namespace T2CSV
                                     // The closing tag is searched from the opening tag onward, so
                                     // a tag and its close pair up in document order.
                                     hold = sourceData.IndexOf("</t_tag>", startIndex);
+                                    if (hold == -1)
+                                        break;
                                     firstchar = startIndex + tagLength;
                                     distFromStart = hold - firstchar;
                                     var strVal = sourceData.Substring(firstchar, distFromStart);
@@ -367,6 +373,8 @@ namespace T2CSV
                                 {
                                     startIndex = sourceData.IndexOf(VBuuid, hold);
                                     hold = sourceData.IndexOf("</t_tags_uuid>", startIndex);
+                                    if (hold == -1)
+                                        break;
                                     firstchar = startIndex + tagLength;
                                     distFromStart = hold - firstchar;
                                     var strVal = sourceData.Substring(firstchar, distFromStart);
