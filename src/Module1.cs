@@ -16,7 +16,8 @@ namespace T2CSV
         {
             // Declared outside both loops, so its value carries over between elements and files.
             // When an opening tag is missing, the caught exception leaves the previous value in
-            // place, and that element's value is taken as empty.
+            // place.
+            // That element's value is taken as empty all the same.
             int hold = default;
             // Each pass of the outer loop resets the folder to the default and re-creates all the
             // patterns. This happens when option 1 finds no .t files.
@@ -216,7 +217,8 @@ namespace T2CSV
                                     {
                                         // A missing element makes startIndex -1, and IndexOf then
                                         // throws ArgumentOutOfRangeException. The message is
-                                        // printed and the field is left empty.
+                                        // printed and processing continues with the old hold.
+                                        // The field is left empty.
                                         hold = sourceData.IndexOf("</xs:element>", startIndex);
                                     }
                                     catch (ArgumentOutOfRangeException ex)
@@ -238,8 +240,9 @@ namespace T2CSV
                                     {
                                         theuuid = strVal;
                                     }
-                                    // A value containing a comma is wrapped in quotes, its own
-                                    // quotes doubled, so it stays one CSV field.
+                                    // A value containing a comma is wrapped in quotes so it stays
+                                    // one CSV field.
+                                    // Its own quotes are doubled.
                                     if (strVal.IndexOf(",") != -1)
                                     {
                                         strVal = "\"" + strVal.Replace("\"", "\"\"") + "\"";
@@ -258,7 +261,8 @@ namespace T2CSV
                                 hold = 0;
                                 // Each match moves hold to that element's closing tag, so the next
                                 // search starts past it. The loop ends once no further opening tag
-                                // follows, or at one whose closing tag is missing.
+                                // follows.
+                                // It also ends at one whose closing tag is missing.
                                 while (!(sourceData.IndexOf(MBtagtag, hold) == -1))
                                 {
                                     startIndex = sourceData.IndexOf(MBtagtag, hold);
@@ -314,7 +318,8 @@ namespace T2CSV
                                     try
                                     {
                                         // Same catch rule as the schema branch: a missing opening
-                                        // tag gives -1 here, and the field is left empty.
+                                        // tag gives -1 here.
+                                        // The field is left empty.
                                         hold = sourceData.IndexOf(balancedTag, startIndex);
                                     }
                                     catch (ArgumentOutOfRangeException ex)
