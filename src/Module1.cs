@@ -100,7 +100,7 @@ namespace T2CSV
                     var key = Console.ReadKey();
                     string x = key.Key.ToString();
 
-                    if (string.Compare((string)(x), contextD1) == 0)
+                    if (string.Compare(x, contextD1) == 0)
                     {
                         // Get list of t files
                         bool startOver = false;
@@ -135,12 +135,12 @@ namespace T2CSV
 
                             // Only Y confirms and N returns to the menu. Any other key redraws the
                             // file list and asks again.
-                            if (string.Compare((string)(x), "Y") == 0)
+                            if (string.Compare(x, "Y") == 0)
                             {
                                 filesConfirmed = true;
                                 break;
                             }
-                            else if (string.Compare((string)(x), "N") == 0)
+                            else if (string.Compare(x, "N") == 0)
                             {
                                 break;
                             }
@@ -236,7 +236,7 @@ namespace T2CSV
 
                               // The uuid is captured so every tag and library row of this file can
                               // be keyed to it. It must be read before the tag loops below.
-                              if ((string.Compare((string)(x1), "<xs:element_name=\"t_uuid\" type=\"xs:string\">") == 0))
+                              if (string.Compare(x1, "<xs:element_name=\"t_uuid\" type=\"xs:string\">") == 0)
                                     {
                                         theuuid = strVal;
                                     }
@@ -247,7 +247,7 @@ namespace T2CSV
                                     {
                                         strVal = "\"" + strVal.Replace("\"", "\"\"") + "\"";
                                     }
-                                    if (string.Compare((string)(x1), MBcolElementsOld[0]) == 0)
+                                    if (string.Compare(x1, MBcolElementsOld[0]) == 0)
                                     {
                                         bit = strVal;
                                     }
@@ -332,7 +332,7 @@ namespace T2CSV
 
                                     var strVal = startIndex == -1 || hold == -1 ? "" : sourceData.Substring(firstchar, distFromStart);
 
-                                    if ((string.Compare((string)phrase, "<t_uuid>") == 0))
+                                    if (string.Compare(phrase, "<t_uuid>") == 0)
                                     {
                                         theuuid = strVal;
                                     }
@@ -340,7 +340,7 @@ namespace T2CSV
                                     {
                                         strVal = "\"" + strVal.Replace("\"", "\"\"") + "\"";
                                     }
-                                    if (string.Compare((string)phrase, MBtagsAndColNames[0]) == 0)
+                                    if (string.Compare(phrase, MBtagsAndColNames[0]) == 0)
                                     {
                                         bit = strVal;
                                     }
@@ -402,7 +402,7 @@ namespace T2CSV
                         Console.WriteLine("Press any key...");
                         Console.ReadKey();
                     }
-                    else if (string.Compare((string)(x), contextD2) == 0)
+                    else if (string.Compare(x, contextD2) == 0)
                     {
                         Console.Clear();
                         Console.WriteLine("Current path - " + filepath);
@@ -410,7 +410,7 @@ namespace T2CSV
                         Console.WriteLine();
                         var et = Console.ReadLine();
                         // A lowercase "x" or an empty entry cancels; the existing path is kept.
-                        if (string.Compare((string)(et), "x") == 0 || string.IsNullOrEmpty(et))
+                        if (string.Compare(et, "x") == 0 || string.IsNullOrEmpty(et))
                             continue;
                         filepath = et;
                         // A separator is added so "filepath + file name" forms a valid path.
@@ -423,7 +423,7 @@ namespace T2CSV
                         Console.WriteLine("Press any key...");
                         Console.ReadKey();
                     }
-                    else if (string.Compare((string)(x), contextD3) == 0)
+                    else if (string.Compare(x, contextD3) == 0)
                     {
                         Console.Clear();
                         Console.WriteLine("Hi, this tool converts t files (i.e. files conforming to the tschema.xsd) into csv format. It works like this, you put your t files in a folder (e.g. C:\\T2CSV\\) and the app finds the files and converts them into three csv tables (i.e. _maintable.csv, _tagtable.csv, _libtable.csv). Some things to note:");
@@ -439,7 +439,7 @@ namespace T2CSV
                         Console.WriteLine("Press any key...");
                         Console.ReadKey();
                     }
-                    else if (string.Compare((string)(x), contextD4) == 0)
+                    else if (string.Compare(x, contextD4) == 0)
                     {
                         Console.Clear();
                         Console.WriteLine("T2CSV Converter - by Sam Carter is licensed under a Creative Commons Attribution 4.0 International License. Based on a work at schemasite.example/T2CSV/index.html");
@@ -456,7 +456,7 @@ namespace T2CSV
                         Console.WriteLine("Press any key...");
                         Console.ReadKey();
                     }
-                    else if (string.Compare((string)(x), contextD5) == 0)
+                    else if (string.Compare(x, contextD5) == 0)
                     {
                         // The process exits with code -1 even on a normal user exit.
                         Environment.Exit(-1); // force exit with -1 error code
