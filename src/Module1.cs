@@ -25,11 +25,6 @@ namespace T2CSV
             {
                 Console.Title = "T2CSV Converter - by Sam Carter";
                 // Create source directory if it doesn't exist
-                var contextD1 = "D1";
-                var contextD2 = "D2";
-                var contextD3 = "D3";
-                var contextD4 = "D4";
-                var contextD5 = "D5";
                 // The trailing separator matters, because file paths below are built by plain
                 // concatenation: filepath + name.
                 string filepath = "C:\\T2CSV" + Path.DirectorySeparatorChar;
@@ -100,7 +95,7 @@ namespace T2CSV
                     var key = Console.ReadKey();
                     string x = key.Key.ToString();
 
-                    if (string.Compare(x, contextD1) == 0)
+                    if (string.Compare(x, "D1") == 0)
                     {
                         // Get list of t files
                         bool startOver = false;
@@ -402,7 +397,7 @@ namespace T2CSV
                         Console.WriteLine("Press any key...");
                         Console.ReadKey();
                     }
-                    else if (string.Compare(x, contextD2) == 0)
+                    else if (string.Compare(x, "D2") == 0)
                     {
                         Console.Clear();
                         Console.WriteLine("Current path - " + filepath);
@@ -423,7 +418,7 @@ namespace T2CSV
                         Console.WriteLine("Press any key...");
                         Console.ReadKey();
                     }
-                    else if (string.Compare(x, contextD3) == 0)
+                    else if (string.Compare(x, "D3") == 0)
                     {
                         Console.Clear();
                         Console.WriteLine("Hi, this tool converts t files (i.e. files conforming to the tschema.xsd) into csv format. It works like this, you put your t files in a folder (e.g. C:\\T2CSV\\) and the app finds the files and converts them into three csv tables (i.e. _maintable.csv, _tagtable.csv, _libtable.csv). Some things to note:");
@@ -439,7 +434,7 @@ namespace T2CSV
                         Console.WriteLine("Press any key...");
                         Console.ReadKey();
                     }
-                    else if (string.Compare(x, contextD4) == 0)
+                    else if (string.Compare(x, "D4") == 0)
                     {
                         Console.Clear();
                         Console.WriteLine("T2CSV Converter - by Sam Carter is licensed under a Creative Commons Attribution 4.0 International License. Based on a work at schemasite.example/T2CSV/index.html");
@@ -456,7 +451,7 @@ namespace T2CSV
                         Console.WriteLine("Press any key...");
                         Console.ReadKey();
                     }
-                    else if (string.Compare(x, contextD5) == 0)
+                    else if (string.Compare(x, "D5") == 0)
                     {
                         // The process exits with code -1 even on a normal user exit.
                         Environment.Exit(-1); // force exit with -1 error code
