@@ -229,9 +229,9 @@ namespace T2CSV
 
                                     var strVal = startIndex == -1 || hold == -1 ? "" : sourceData.Substring(firstchar, distFromStart);
 
-                              // The uuid is captured so every tag and library row of this file can
-                              // be keyed to it. It must be read before the tag loops below.
-                              if (string.Compare(x1, "<xs:element_name=\"t_uuid\" type=\"xs:string\">") == 0)
+                                    // The uuid is captured so every tag and library row of this file can
+                                    // be keyed to it. It must be read before the tag loops below.
+                                    if (string.Compare(x1, MBtaguuid) == 0)
                                     {
                                         theuuid = strVal;
                                     }
