@@ -35,7 +35,7 @@ namespace T2CSV
                         Directory.CreateDirectory(filepath);
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     Console.WriteLine("Well well, looks there is a permissions issue preventing directory creation");
                     Console.WriteLine("You will need to set a directory using Option 2 in the main menue, press any key...");
